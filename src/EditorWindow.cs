@@ -21,16 +21,17 @@ internal sealed class EditorWindow : Form
         var language = new ToolStripComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 40, Items = { "tr", "en" } };
         language.SelectedItem = config.Language;
 
-        // Under Mono a child BindingSource ignores its parent, and a row the user adds crashes.
+        // Under Mono a child BindingSource ignores its parent, and user-added rows crash.
         var macroGrid = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false };
         var profiles = new BindingSource();
+        var profileGrid = new DataGridView { Dock = DockStyle.Left, AllowUserToAddRows = false, DataSource = profiles };
         profiles.CurrentChanged += (_, _) =>
         {
             macroGrid.EndEdit();
             macroGrid.DataSource = profiles.Current is Profile p ? new BindingSource { DataSource = p.Macros } : null;
+            profileGrid.Focus();
         };
         profiles.DataSource = config.Profiles;
-        var profileGrid = new DataGridView { Dock = DockStyle.Left, AllowUserToAddRows = false, DataSource = profiles };
 
         var bar = new ToolStrip();
         bar.Items.AddRange(new ToolStripItem[] { new ToolStripLabel(L("Makro klavyesi:", "Macro keyboard:")), pad, language });
