@@ -3,7 +3,7 @@ namespace MacroKeyboard;
 internal sealed class MacroEngine(nint context, string configPath, Config config, int device)
 {
     private Profile active = config.Profiles.FirstOrDefault() ?? new Profile();
-    // A field keeps the delegate alive while the driver holds it.
+    // Kept in a field while the driver holds it.
     private readonly Interception.Predicate isPad = d => d == device ? 1 : 0;
     private Thread? thread;
     private volatile bool running;
