@@ -53,12 +53,11 @@ internal static class Tray
             {
                 // Each click handler gets its own copy of the name, so a click switches to the
                 // profile shown on that item.
-                var captured = name;
-                var item = new ToolStripMenuItem(captured)
+                var item = new ToolStripMenuItem(name)
                 {
-                    Checked = captured == engine.ActiveProfileName,
+                    Checked = name == engine.ActiveProfileName,
                 };
-                item.Click += (_, _) => engine.SwitchTo(captured);
+                item.Click += (_, _) => engine.SwitchTo(name);
                 profileMenu.DropDownItems.Add(item);
             }
         }
