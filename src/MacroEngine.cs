@@ -36,7 +36,7 @@ internal sealed class MacroEngine(nint context, string configPath, Config config
         ProfileChanged?.Invoke(name);
     }
 
-    public void ReloadFrom()
+    public void ReloadConfig()
     {
         config = Config.Load(configPath);
         device = ResolveDevice(context, config.MacroDeviceHardwareId);

@@ -103,7 +103,7 @@ internal static class Tray
             // tooltip are rebuilt from it.
             editorWindow.FormClosed += (_, _) =>
             {
-                engine.ReloadFrom();
+                engine.ReloadConfig();
                 RebuildProfileMenu();
                 notify.Text = "Hotpad — " + engine.ActiveProfileName;
                 // Clearing the reference lets the next request build a fresh editor instead of

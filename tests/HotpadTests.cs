@@ -46,7 +46,7 @@ public class HotpadTests
     {
         engine.SwitchTo("B");
         Save("KBD");
-        engine.ReloadFrom();
+        engine.ReloadConfig();
         Assert.Equal(("BB", -1, "1 56 0\n1 62 0\n1 62 1\n1 56 1\n2 30 0\n"), (events, MacroEngine.ResolveDevice(context, "NONE"), Run("1 30 0\n2 30 0\n")));
     }
 
